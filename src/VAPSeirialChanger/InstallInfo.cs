@@ -111,7 +111,7 @@ namespace VAPSeirialChanger
                 case "Visual R Platform Runtime":
                 case "Big Data Module":
                 case "Big Data Module Runtime":
-                    if (!this.setLicenseInfo()) return false;
+                    if (!this.setLicenseInfo(newSerial)) return false;
                     break;
                 default:
                     break;
@@ -145,7 +145,7 @@ namespace VAPSeirialChanger
                 using (RegistryKey subKey = key.OpenSubKey(key1, false))
                 {
                     if (subKey == null) return "";
-                    ret = (string)subKey.GetValue(key2);
+                    ret = (string)subKey.GetValue(key2, "");
                 }
             }
             return ret;
@@ -240,7 +240,7 @@ namespace VAPSeirialChanger
         /// ライセンス情報設定
         /// </summary>
         /// <returns>OKならtrue</returns>
-        private bool setLicenseInfo()
+        private bool setLicenseInfo(string newSerial)
         {
             if (!File.Exists(this.dllPath)) return false;
             using (UnManagedDLL dll = new UnManagedDLL(dllPath))
@@ -251,9 +251,7 @@ namespace VAPSeirialChanger
                     // The vendor call takes maxUser by pointer, so it must be a local whose
                     // address stays fixed during the call.
                     int maxUser = 0;
-                    // Passes the serial already stored on this object, which changeSerial does not
-                    // update.
-                    if (setLicenseInfo(this.regKey, null, this.name, &maxUser, null, this.serial, null, "") == 0)
+                    if (setLicenseInfo(this.regKey, null, this.name, &maxUser, null, newSerial, null, "") == 0)
                     {
                         return false;
                     }

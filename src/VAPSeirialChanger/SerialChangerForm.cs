@@ -303,8 +303,7 @@ namespace VAPSeirialChanger
             {
                 labels[2].Text = "×";
             }
-            // ii.serial is normally "" rather than null, so the label is cleared when no serial
-            // exists.
+            // ii.serial is "" when no serial exists, so the label is cleared.
             if (ii.serial != null)
             {
                 labels[3].Text = ii.serial;
