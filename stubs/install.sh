@@ -2,7 +2,7 @@
 # Stand-in installation: install.sh ROOT GROUP REGKEY SERIAL VERSION
 # Writes ROOTDIR, SERIAL and VERSION under REGKEY into Mono's registry at $MONO_REGISTRY_PATH
 # (an empty value is left out), and for GROUP A or B (../shared/PROJECT.md) ROOTDIR under the
-# INFO key that setLicenseProgramPath reads for it. Lays the built stand-ins under ROOT at the
+# INFO key that setLicenseProgramPath reads for it. Lays the stand-ins env.sh built under ROOT at the
 # file names that setLicenseProgramPath builds for GROUP (A, B or C).
 set -e
 root=$1 group=$2 regkey=$3 serial=$4 version=$5
@@ -32,10 +32,6 @@ infokey() {
 
 setvalues "$regkey" ROOTDIR "$root" SERIAL "$serial" VERSION "$version"
 [ -n "$root" ] || exit 0
-
-mkdir -p "$out"
-[ "$out/libkernel32.so" -nt "$stubs/kernel32.c" ] || gcc -shared -fPIC -o "$out/libkernel32.so" "$stubs/kernel32.c" -ldl
-[ "$out/vmsTools.so" -nt "$stubs/vmsTools.c" ] || gcc -shared -fPIC -o "$out/vmsTools.so" "$stubs/vmsTools.c" -ldl
 
 lay() { # DIR DLL... TOOL
     mkdir -p "$root/$1"
