@@ -2,8 +2,8 @@
 # Stand-in installation: install.sh ROOT GROUP REGKEY SERIAL VERSION
 # Writes ROOTDIR, SERIAL and VERSION under REGKEY into Mono's registry at $MONO_REGISTRY_PATH
 # (an empty value is left out), and for GROUP A or B (../shared/PROJECT.md) ROOTDIR under the
-# INFO key that setLicenseProgramPath reads for it. Lays the stand-ins env.sh built under ROOT at the
-# file names that setLicenseProgramPath builds for GROUP (A, B or C).
+# INFO key that setLicenseProgramPath reads for it. Lays the stand-ins that env.sh built under
+# ROOT at the file names that setLicenseProgramPath builds for GROUP (A, B or C).
 set -e
 root=$1 group=$2 regkey=$3 serial=$4 version=$5
 stubs=$(cd "$(dirname "$0")" && pwd)
