@@ -34,8 +34,8 @@ setvalues "$regkey" ROOTDIR "$root" SERIAL "$serial" VERSION "$version"
 [ -n "$root" ] || exit 0
 
 lay() { # DIR DLL... TOOL
-    mkdir -p "$root/$1"
     local dir=$root/$1
+    mkdir -p "$dir"
     shift
     while [ $# -gt 1 ]; do cp "$out/vmsTools.so" "$dir/$1"; shift; done
     cp "$stubs/request-tool.sh" "$dir/$1"
