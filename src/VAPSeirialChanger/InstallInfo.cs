@@ -306,9 +306,11 @@ namespace VAPSeirialChanger
                 pInfo.FileName = this.regLicenseExePath;
                 pInfo.Arguments = this.regLicenseExeArg;
 
-                Process p = Process.Start(pInfo);
-                // Blocks the UI thread until the tool exits; its exit code is not checked.
-                p.WaitForExit();
+                using (Process p = Process.Start(pInfo))
+                {
+                    // Blocks the UI thread until the tool exits; its exit code is not checked.
+                    p.WaitForExit();
+                }
             }
             catch (Exception e)
             {
@@ -337,7 +339,7 @@ namespace VAPSeirialChanger
             if (res == DialogResult.Yes)
             {
                 // /select opens the folder with the request file highlighted.
-                Process.Start("EXPLORER.EXE", String.Format("/select,\"{0}\"", this.infoPath));
+                using (Process.Start("EXPLORER.EXE", String.Format("/select,\"{0}\"", this.infoPath))) { }
             }
             return true;
         }
