@@ -36,10 +36,8 @@ namespace VAPSeirialChanger
         public T GetProcDelegate<T>(string method)
             where T : class
         {
-            IntPtr ptr2 = GetProcAddress(this.moduleHandle, method);
-            T local = Marshal.GetDelegateForFunctionPointer(ptr2, typeof(T)) as T;
-
-            return local;
+            IntPtr procAddress = GetProcAddress(this.moduleHandle, method);
+            return Marshal.GetDelegateForFunctionPointer(procAddress, typeof(T)) as T;
         }
 
         public void Dispose()
