@@ -65,8 +65,8 @@ namespace VAPSeirialChanger
             available = false;
             serial = "";
             // getRegValue casts to string, so a non-string ROOTDIR value would throw here.
-            string rogRoot = getRegValue(this.regKey, "ROOTDIR", this.regView);
-            if (rogRoot != "")
+            string regRoot = getRegValue(this.regKey, "ROOTDIR", this.regView);
+            if (regRoot != "")
             {
                 this.installed = true;
             }
@@ -78,9 +78,9 @@ namespace VAPSeirialChanger
             string regVersion = getRegValue(this.regKey, "VERSION", this.regView);
             if (!string.IsNullOrEmpty(regVersion))
             {
-                // A version with no dot still gives one element, so s1[0] is always present.
-                string[] s1 = regVersion.Split(".".ToCharArray());
-                this.majorVersion = s1[0];
+                // A version with no dot still gives one element, so versionParts[0] always exists.
+                string[] versionParts = regVersion.Split(".".ToCharArray());
+                this.majorVersion = versionParts[0];
             }
         }
 
@@ -182,11 +182,11 @@ namespace VAPSeirialChanger
         {
             // Throws on null input; callers pass trimmed, non-empty text.
             if (!serialID.StartsWith(this.prefix)) return false;
-            string[] s1 = serialID.Split("-".ToCharArray());
-            if (s1.Length != 4) return false;
+            string[] serialParts = serialID.Split("-".ToCharArray());
+            if (serialParts.Length != 4) return false;
             for (int i = 0; i < 4; ++i)
             {
-                if (s1[i].Length != 5) return false;
+                if (serialParts[i].Length != 5) return false;
             }
             string pattern = @"^[a-zA-Z0-9\-]+$";
             // The regex keeps characters such as spaces or underscores out of the parts already
