@@ -267,12 +267,12 @@ namespace VAPSeirialChanger
         private void check()
         {
             this.m_ii.check();
-            Label[] ary = { this.NameLabel,
+            Label[] labels = { this.NameLabel,
            this.InstallLabel,
            this.LicenseLabel,
            this.SerialLabel};
             // The label order is fixed: name, install, license, serial.
-            SerialChangerForm.setLabel(this.m_ii, ary);
+            SerialChangerForm.setLabel(this.m_ii, labels);
             ChangeSerialLabel.Text = string.Format("{0} の シリアルID を更新します。", this.m_ii.name);
             SerialIDOfNameLabel.Text = string.Format("{0} のシリアルIDを", this.m_ii.name);
             // execButton is enabled only from the text-change handler, which also rejects an
@@ -432,8 +432,7 @@ namespace VAPSeirialChanger
             {
                 return;
             }
-            bool ret = m_ii.isValidSerial(serial);
-            execButton.Enabled = ret;
+            execButton.Enabled = m_ii.isValidSerial(serial);
         }
     }
 }
